@@ -108,6 +108,31 @@ public sealed class OverlayDatDatabase : IDatDatabase, IDisposable
         return _inner.TryGetFileBytes(fileId, ref bytes, out bytesRead);
     }
 
+    public bool TryGet<T>(uint fileId, [System.Diagnostics.CodeAnalysis.MaybeNullWhen(false)] out T value) where T : IDBObj
+    {
+        // TryGetFileBytes hides purged ids and lets overlay bytes win over base bytes.
+        if (!TryGetFileBytes(fileId, out var bytes))
+        {
+            value = default;
+            return false;
+        }
+
+        lock (_decodeLock)
+        {
+            // The cache serves an entry only for the bytes it was decoded from, so a file that
+            // DatOverlayStore.Write replaced is decoded again.
+            if (_cache.TryGet(fileId, bytes, out value))
+            {
+                return true;
+            }
+
+            value = CreateInstance<T>();
+            value.Unpack(bytes);
+            _cache.Add(fileId, bytes, value);
+            return true;
+        }
+    }
+
     public bool TrySave<T>(T obj, int iteration = 0) where T : IDBObj
     {
         throw new NotSupportedException("Overlay databases are written through DatOverlayStore.");
