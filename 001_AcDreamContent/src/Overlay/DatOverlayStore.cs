@@ -28,8 +28,8 @@ public sealed class DatOverlayStore : IDisposable
     };
 
     /// <summary>
-    /// _gate guards the id sets and the index. File I/O for content runs outside it, and a set
-    /// changes only after its file is in place on disk.
+    /// _gate guards the id sets and the index. Content bytes are written outside it; the move into
+    /// place, the marker and the deletes run under it, so a set changes together with its files.
     /// </summary>
     private readonly object _gate = new();
     private readonly Dictionary<DatOverlayDatabase, HashSet<uint>> _files = new();
@@ -145,12 +145,12 @@ public sealed class DatOverlayStore : IDisposable
         // FileShare.None keeps anything else from opening the temp file while it is being written.
         using (var stream = new FileStream(temp, FileMode.Create, FileAccess.Write, FileShare.None))
             stream.Write(bytes);
-        File.Move(temp, path, overwrite: true);
 
         // The id joins _files only after the move, so a reader never finds an id whose file is not
-        // yet in place.
+        // yet in place, and a concurrent Purge cannot delete the file before the id joins.
         lock (_gate)
         {
+            File.Move(temp, path, overwrite: true);
             _files[database].Add(fileId);
             // The marker path swaps the extension, e.g. 0000ABCD.bin becomes 0000ABCD.purged.
             if (_purged[database].Remove(fileId))
@@ -163,11 +163,11 @@ public sealed class DatOverlayStore : IDisposable
     {
         var path = FilePath(database, fileId);
         System.IO.Directory.CreateDirectory(Path.GetDirectoryName(path)!);
-        // The marker is empty. Its name alone records the deletion.
-        File.WriteAllBytes(path[..^FileExtension.Length] + PurgedExtension, []);
 
         lock (_gate)
         {
+            // The marker is empty. Its name alone records the deletion.
+            File.WriteAllBytes(path[..^FileExtension.Length] + PurgedExtension, []);
             _purged[database].Add(fileId);
             // A purge supersedes any overlay content at the same id. Keeping it in
             // _files would keep serving the deleted bytes while the purge marker
