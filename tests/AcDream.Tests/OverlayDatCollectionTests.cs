@@ -82,6 +82,8 @@ public sealed class OverlayDatCollectionTests : IDisposable
 
         Assert.Equal([new(_overlaid.HighRes, DBObjType.EnumMapper)], _overlaid.ResolveId(0x22000009));
         Assert.Equal([new(_overlaid.Portal, DBObjType.EnumMapper)], _overlaid.ResolveId(0x22000001));
+        _store.Purge(DatOverlayDatabase.Portal, 0x22000001);
+        Assert.Empty(_overlaid.ResolveId(0x22000001));
     }
 
     [Fact]

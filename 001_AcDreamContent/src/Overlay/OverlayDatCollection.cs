@@ -137,6 +137,12 @@ public sealed class OverlayDatCollection : IDatReaderWriter, IDisposable, AcDrea
             // Wrapped databases are swapped for their overlaid counterparts so callers reading
             // through a resolution still see overlay entries.
             var mapped = resolution with { Database = Wrap(resolution.Database) };
+            // An id the overlay purged from that database stays hidden.
+            if (mapped.Database is OverlayDatDatabase overlaid && overlaid.IsPurged(id))
+            {
+                continue;
+            }
+
             // A base resolution is dropped when an overlay hit already has the same object type,
             // even if it came from a different database.
             if (!results.Any(existing => existing.Type == mapped.Type))

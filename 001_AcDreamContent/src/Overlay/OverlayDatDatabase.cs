@@ -139,6 +139,7 @@ public sealed class OverlayDatDatabase : IDatDatabase, IDisposable
     }
 
     private bool HasPurges() => _overlay.PurgedCount(_kind) > 0;
+    internal bool IsPurged(uint fileId) => _overlay.IsPurged(_kind, fileId);
     private static T CreateInstance<T>() where T : IDBObj
         => (T)(Activator.CreateInstance(typeof(T)) ?? throw new InvalidOperationException($"{typeof(T).Name} has no parameterless constructor."));
     public void Dispose() { }
