@@ -19,9 +19,8 @@ public sealed class ChargenSkillScoreResolver
         if (!_options.TryGetSkillDetail(skillId, out var detail)) return 0;
 
         uint firstValue = ResolveAttribute(detail.Formula.Attribute1, attributes);
-        uint combinedValue = ResolveAttribute(detail.Formula.Attribute2, attributes);
-        // The value of Attribute2 is passed in the combinedValue argument.
-        return RetailSkillFormula.CalculateChargenScore(detail, firstValue, combinedValue, level);
+        uint secondValue = ResolveAttribute(detail.Formula.Attribute2, attributes);
+        return RetailSkillFormula.CalculateChargenScore(detail, firstValue, secondValue, level);
     }
 
     /// <summary>

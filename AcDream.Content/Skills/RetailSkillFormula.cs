@@ -26,9 +26,9 @@ public static class RetailSkillFormula
     /// Zero below the skill's lowest advancement class or for a formula with no score; otherwise
     /// the score plus 5 when trained and 10 when specialized.
     /// </summary>
-    public static uint CalculateChargenScore(SkillBase detail, uint firstValue, uint combinedValue, ChargenSkillAdvancementClass level)
+    public static uint CalculateChargenScore(SkillBase detail, uint firstValue, uint secondValue, ChargenSkillAdvancementClass level)
     {
-        if ((uint)level < detail.MinLevel || !TryCalculate(detail.Formula, firstValue, combinedValue, out var score))
+        if ((uint)level < detail.MinLevel || !TryCalculate(detail.Formula, firstValue, secondValue, out var score))
             return 0;
 
         return level switch
