@@ -58,7 +58,7 @@ public sealed record DatIdentityExpectation(
     private static void Compare(string name, uint expected, int actual, List<string> mismatches)
     {
         // A negative reported iteration always counts as a mismatch.
-        if (actual < 0 || actual != (int)expected)
+        if (actual < 0 || actual != expected)
             mismatches.Add($"{name} iteration {actual}, expected {expected}");
     }
 }

@@ -13,7 +13,7 @@ namespace AcDream.Content.Overlay;
 /// Read-only view over four archive databases in which overlay entries win, purged ids are hidden
 /// and the rest falls through to the wrapped reader; every save is refused.
 /// </summary>
-public sealed class OverlayDatCollection : IDatReaderWriter, IDisposable, AcDream.Core.Content.IDatObjectSource
+public sealed class OverlayDatCollection : IDatReaderWriter, IDisposable, IDatObjectSource
 {
     /// <summary>
     /// Memoizes the archive kind per object type, so the attribute lookup by reflection runs once
